@@ -10,7 +10,6 @@ using Pegasus.Client.Core.Infrastructure.Services;
 using Pegasus.Client.Core.Messaging;
 using Pegasus.Client.Core.Resources.Localization;
 using Pegasus.Client.Core.ViewObjects;
-using Pegasus.Common.Constants.RepositoryKeys;
 using Pegasus.Common.Contracts.BaseDefinitions;
 using Pegasus.Common.Contracts.DataEngine;
 using Pegasus.Common.Utilities;

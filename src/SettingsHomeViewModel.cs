@@ -47,6 +47,7 @@ namespace Pegasus.Client.Modules.Settings
             _folderBrowserDialogService = folderBrowserDialogService;
             Logger = CommonLogger.GetCurrent(GetType());
             DatabaseConfigurationCommand = new DelegateCommand(ShowDatabaseConfigurationDialog);
+            AutoExportConfigurationCommand = new DelegateCommand(ShowAutoExportConfigurationDialog);
             BackCommand = new DelegateCommand(NavigateBack);
             SaveSecurityCommand = new DelegateCommand(this.SaveSecuritySettings, this.CanSaveSecuritySettings);
             this.AutoExportConfigurationViewModel = new AutoExportConfigurationViewModel(_dataEngineClient, _eventAggregator, _folderBrowserDialogService);
@@ -55,6 +56,8 @@ namespace Pegasus.Client.Modules.Settings
         }
 
         public DelegateCommand DatabaseConfigurationCommand { get; }
+
+        public DelegateCommand AutoExportConfigurationCommand { get; }
 
         public DelegateCommand BackCommand { get; }
 
@@ -107,6 +110,12 @@ namespace Pegasus.Client.Modules.Settings
         private void ShowDatabaseConfigurationDialog()
         {
             DatabaseConfigurationView view = new DatabaseConfigurationView(new DatabaseConfigurationViewModel());
+            view.ShowDialog();
+        }
+
+        private void ShowAutoExportConfigurationDialog()
+        {
+            AutoExportConfigurationView view = new AutoExportConfigurationView(this.AutoExportConfigurationViewModel);
             view.ShowDialog();
         }
 
