@@ -65,7 +65,7 @@ public static class Program
         var contentRegion = new ContentControl();
         RegionManager.SetRegionName(contentRegion, "ContentRegion");
         var shell = new Window { Title = "Settings example", Content = contentRegion, Width = 800, Height = 600 };
-        shell.Loaded += (sender, e) => container.Resolve<IRegionManager>().RequestNavigate("ContentRegion", nameof(PegasusDashboardView), result => { });
+        shell.Loaded += (sender, e) => containerRegistry.Resolve<IRegionManager>().RequestNavigate("ContentRegion", nameof(PegasusDashboardView), result => { });
         application.Run(shell);
     }
 }

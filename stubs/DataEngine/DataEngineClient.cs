@@ -18,17 +18,16 @@ public class DataEngineClient : IDataEngineClient, ISignatureEngineClient
     private readonly List<DyeData> _dyes = new List<DyeData>();
     private readonly List<ProteinMethodData> _methods = new List<ProteinMethodData>();
     private readonly Dictionary<Guid, List<(Signature Signature, string Digest)>> _signatures = new Dictionary<Guid, List<(Signature Signature, string Digest)>>();
+    private readonly Dictionary<string, string> _systemSettings = new Dictionary<string, string>();
 
     public DataEngineClient(IEventAggregator eventAggregator)
     {
         _eventAggregator = eventAggregator;
     }
 
-    public Dictionary<string, string> SystemSettings { get; } = new Dictionary<string, string>();
-
     public void SaveSystemSetting(SystemSettingData data)
     {
-        SystemSettings[data.Key] = data.Value;
+        _systemSettings[data.Key] = data.Value;
     }
 
     public void QueryDyes()

@@ -65,11 +65,6 @@ public class RegionManager : IRegionManager
         regionTarget.SetValue(RegionNameProperty, regionName);
     }
 
-    public static string GetRegionName(DependencyObject regionTarget)
-    {
-        return (string)regionTarget.GetValue(RegionNameProperty);
-    }
-
     public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback)
     {
         var region = Regions[regionName];
