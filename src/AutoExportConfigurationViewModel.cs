@@ -119,8 +119,10 @@ namespace Pegasus.Client.Modules.Settings
                     MessageBoxWPF.Show(ResultMessage, "", MessageBoxButton.OK, true);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                ResultMessage = ex.Message;
+                MessageBoxWPF.Show(ResultMessage);
             }
         }
 

@@ -46,7 +46,14 @@ namespace Pegasus.Client.Modules.Settings
         public Dye SelectedDye
         {
             get => this._selectedDye;
-            set => this.SetProperty(ref this._selectedDye, value);
+            set
+            {
+                this.SetProperty(ref this._selectedDye, value);
+                this.EditCommand.RaiseCanExecuteChanged();
+                this.DeleteCommand.RaiseCanExecuteChanged();
+                this.SignCommand.RaiseCanExecuteChanged();
+                this.VerifyMethodCommand.RaiseCanExecuteChanged();
+            }
         }
 
         public bool HasSecurity
@@ -65,10 +72,10 @@ namespace Pegasus.Client.Modules.Settings
             DispatcherService = ServiceLocator.Current.GetInstance<IDispatcherService>();
             SignatureEngineClient = ServiceLocator.Current.GetInstance<ISignatureEngineClient>();
             AddCommand = new DelegateCommand(AddDye, () => AllowManagement);
-            EditCommand = new DelegateCommand(EditDye, () => AllowManagement);
-            DeleteCommand = new DelegateCommand(DeleteDye, () => AllowManagement);
-            SignCommand = new DelegateCommand(this.SignMethod);
-            VerifyMethodCommand = new DelegateCommand(this.VerifyMethod);
+            EditCommand = new DelegateCommand(EditDye, () => AllowManagement && SelectedDye != null);
+            DeleteCommand = new DelegateCommand(DeleteDye, () => AllowManagement && SelectedDye != null);
+            SignCommand = new DelegateCommand(this.SignMethod, () => this.SelectedDye != null);
+            VerifyMethodCommand = new DelegateCommand(this.VerifyMethod, () => this.SelectedDye != null);
             HasSecurity = !GlobalSettings.HasNoSecurity;
             LoadDyes();
         }
@@ -98,7 +105,7 @@ namespace Pegasus.Client.Modules.Settings
             // response.
             if (response.IsReloadAfterDeleting)
             {
-                var message = string.Format("The dye type \"" + curMethodName + "\" ");
+                var message = "The dye type \"" + curMethodName + "\" ";
                 var auditTrailMessage = new List<string>
                 {
                     message, "", curMethodName
@@ -256,7 +263,7 @@ namespace Pegasus.Client.Modules.Settings
             }
             else if (result.Result == ButtonResult.Cancel)
             {
-                var message = string.Format("The signature for dye type \"" + curMethodName + "\" is cancelled.");
+                var message = "The signature for dye type \"" + curMethodName + "\" is cancelled.";
                 var auditTrailMessage = new List<string>
                 {
                     message, "", ""
@@ -299,6 +306,9 @@ namespace Pegasus.Client.Modules.Settings
         /// </summary>
         private void Handle(IDyeMethodVerifiedEvent message)
         {
+            // Unsubscribes first so that the next verification request gets exactly one response
+            // handled, even when an exception is thrown below.
+            this.EventAggregator.GetEvent<PubSubEvent<IDyeMethodVerifiedEvent>>().Unsubscribe(this.Handle);
             if (message.IsSucceeded)
             {
                 if (message.ElectronicSignature.Signatures.Any())
@@ -346,11 +356,6 @@ namespace Pegasus.Client.Modules.Settings
                     this.DialogService.ShowSignatureOverviewDialog(parameters);
                 });
             }
-
-
-            // Unsubscribes after the dialog is queued so that the next verification request gets
-            // exactly one response handled.
-            this.EventAggregator.GetEvent<PubSubEvent<IDyeMethodVerifiedEvent>>().Unsubscribe(this.Handle);
         }
 
         private void Handle(IDyeMethodSignedEvent message)
@@ -368,19 +373,29 @@ namespace Pegasus.Client.Modules.Settings
                     });
                     var auditTrailMessage = new List<string>
                     {
-                        string.Format("Dye type \"" + curMethodName + "\" was signed."), message.Reason, ""
+                        "Dye type \"" + curMethodName + "\" was signed.", message.Reason, ""
                     };
                     GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.DyeTypeSave, AuditEventCategory.Security,
+                        AuditEventSeverity.Warning, auditTrailMessage, "", Guid.NewGuid(), "Signature");
+                }
+                else
+                {
+                    // A sign result the engine reports as failed is shown and audited as DyeTypeSignFail.
+                    this.RunOnUI(() =>
+                    {
+                        this.DialogService.ShowNotification(Strings.Sign, Strings.SignatureFailed + this.curMethodName);
+                    });
+                    var auditTrailMessage = new List<string> { "Dye type " + curMethodName + ".", message.Reason, "" };
+                    GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.DyeTypeSignFail, AuditEventCategory.Security,
                         AuditEventSeverity.Warning, auditTrailMessage, "", Guid.NewGuid(), "Signature");
                 }
             }
             catch (Exception ex)
             {
-                // An exception while handling a sign result is audited as DyeTypeSignFail; an
-                // unsuccessful result without an exception writes no audit entry.
+                // An exception while handling a sign result is also audited as DyeTypeSignFail.
                 var auditTrailMessage = new List<string>
                 {
-                    string.Format("Dye type " + curMethodName + "."), message.Reason, ""
+                    "Dye type " + curMethodName + ".", message.Reason, ""
                 };
                 GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.DyeTypeSignFail, AuditEventCategory.Security,
                     AuditEventSeverity.Warning, auditTrailMessage, "", Guid.NewGuid(), "Signature");

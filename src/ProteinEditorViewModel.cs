@@ -64,6 +64,10 @@ namespace Pegasus.Client.Modules.Settings
                 if (_selectedProteinType != value)
                 {
                     SetProperty(ref _selectedProteinType, value);
+                    EditCommand.RaiseCanExecuteChanged();
+                    DeleteCommand.RaiseCanExecuteChanged();
+                    SignCommand.RaiseCanExecuteChanged();
+                    VerifyMethodCommand.RaiseCanExecuteChanged();
                 }
             }
         }
@@ -87,10 +91,10 @@ namespace Pegasus.Client.Modules.Settings
 
 
             AddCommand = new DelegateCommand(AddProtein, () => AllowManagement);
-            EditCommand = new DelegateCommand(EditProtein, () => AllowManagement);
-            DeleteCommand = new DelegateCommand(DeleteProtein, () => AllowManagement);
-            SignCommand = new DelegateCommand(SignMethod);
-            VerifyMethodCommand = new DelegateCommand(VerifyMethod);
+            EditCommand = new DelegateCommand(EditProtein, () => AllowManagement && SelectedProteinType != null);
+            DeleteCommand = new DelegateCommand(DeleteProtein, () => AllowManagement && SelectedProteinType != null);
+            SignCommand = new DelegateCommand(SignMethod, () => SelectedProteinType != null);
+            VerifyMethodCommand = new DelegateCommand(VerifyMethod, () => SelectedProteinType != null);
 
             // Only shows or hides the signing UI. The forced signature after a save checks
             // GlobalSettings.HasNoSecurity directly.
@@ -220,9 +224,7 @@ namespace Pegasus.Client.Modules.Settings
             }
             else if (result.Result == ButtonResult.Cancel)
             {
-                // The $ string is already interpolated, so string.Format only receives the
-                // finished text. Braces in a protein name could then be read as format items.
-                var info = string.Format($"The signature for protein type \"{curMethodName }\" is cancelled.");
+                var info = $"The signature for protein type \"{curMethodName }\" is cancelled.";
                 var ls = new List<string> { info, "", "" };
                 GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.AddUserCanceledSignature,
                     AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, ls, "", Guid.NewGuid(), "Signature");
@@ -240,8 +242,7 @@ namespace Pegasus.Client.Modules.Settings
 
         private void SignMethod()
         {
-            // A manual signature targets the current selection. SelectedProteinType must not be
-            // null here or anywhere below that reads it.
+            // A manual signature targets the current selection, which the command requires.
             methodId = SelectedProteinType.Id;
             curMethodName = SelectedProteinType.Name;
             ShowSignDialogAndReturn();
@@ -259,6 +260,8 @@ namespace Pegasus.Client.Modules.Settings
         /// </summary>
         private void Handle(IProteinMethodVerifiedEvent message)
         {
+            // Runs first so that an exception below does not leave the handler subscribed.
+            EventAggregator.GetEvent<PubSubEvent<IProteinMethodVerifiedEvent>>().Unsubscribe(Handle);
             if (!message.IsSucceeded)
             {
                 var p = new DialogParameters();
@@ -303,8 +306,6 @@ namespace Pegasus.Client.Modules.Settings
                 }
 
             }
-            // Runs only when no exception is thrown above, unlike the other handlers.
-            EventAggregator.GetEvent<PubSubEvent<IProteinMethodVerifiedEvent>>().Unsubscribe(Handle);
         }
 
         private void Handle(IProteinMethodSignedEvent message)
@@ -320,18 +321,29 @@ namespace Pegasus.Client.Modules.Settings
                             Strings.SuccessfullySignedProteinType + curMethodName);
                     }).RunOnUI();
                     // audit trail the successful signature
-                    var info = string.Format($"Protein type \"{curMethodName}\" was signed.");
+                    var info = $"Protein type \"{curMethodName}\" was signed.";
                     var ls = new List<string> { info, message.Reason, "" };
                     GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.AddUserSigned,
                         AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, ls, "", Guid.NewGuid(), "Signature");
 
+                }
+                else
+                {
+                    // show the failure to the user and audit it as a failed signature
+                    new Action(() =>
+                    {
+                        DialogService.ShowNotification(Strings.Sign, Strings.SignatureFailed + curMethodName);
+                    }).RunOnUI();
+                    var ls = new List<string> { $"Protein type {curMethodName}.", message.Reason, "" };
+                    GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.SignatureFailed,
+                        AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, ls, "", Guid.NewGuid(), "Signature");
                 }
             }
             catch (Exception )
             {
                 // Any exception while showing or auditing a success is recorded as a failed
                 // signature.
-                var info = string.Format($"Protein type {curMethodName}.");
+                var info = $"Protein type {curMethodName}.";
                 var ls = new List<string> { info, message.Reason, "" };
                 GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.SignatureFailed,
                     AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, ls, "", Guid.NewGuid(), "Signature");
@@ -371,7 +383,7 @@ namespace Pegasus.Client.Modules.Settings
 
             if (proteinMethodQueryResponse.IsReloadAfterDeleting)
             {
-                var action = string.Format($"The protein type \"{curMethodName}\" ");
+                var action = $"The protein type \"{curMethodName}\" ";
                 var ls = new List<string> { action, "" , curMethodName};
 
                 GlobalSettings.SecurityService

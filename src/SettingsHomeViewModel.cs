@@ -172,7 +172,8 @@ namespace Pegasus.Client.Modules.Settings
                 GlobalSettings.Language = currentCulture.Name;
             }
 
-            this.SelectedLanguage = GlobalSettings.Language == null ? LanguageCulturePair.Pairs.SingleOrDefault(r => r.Key == currentCulture.Name) : LanguageCulturePair.Pairs.SingleOrDefault(r => r.Key == GlobalSettings.Language);
+            // The field is set so that loading the stored language never runs ChangeLanguage.
+            this._selectedLanguage = GlobalSettings.Language == null ? LanguageCulturePair.Pairs.SingleOrDefault(r => r.Key == currentCulture.Name) : LanguageCulturePair.Pairs.SingleOrDefault(r => r.Key == GlobalSettings.Language);
         }
 
         private void SaveLanguageSetting(string curLanuage)
@@ -227,7 +228,7 @@ namespace Pegasus.Client.Modules.Settings
 
         private bool CanSaveSecuritySettings()
         {
-            bool IsAccessAllowed = true;
+            bool IsAccessAllowed = false;
             try
             {
                 IsAccessAllowed = GlobalSettings.SecurityService.IsAccessAllowed("ConfigureSecurityServer");

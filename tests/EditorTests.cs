@@ -10,6 +10,7 @@ using Pegasus.Client.Core.Infrastructure.Services;
 using Pegasus.Client.Core.Resources.Localization;
 using Pegasus.Common.Contracts.BaseDefinitions;
 using Pegasus.Common.Contracts.DataEngine;
+using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
 using Prism.Unity;
@@ -188,6 +189,40 @@ public class EditorTests
         var unsigned = Verify("A");
         Assert.False(unsigned.Signed);
         Assert.Null(unsigned.Signatures);
+    }
+
+    [Theory]
+    [InlineData("dye")]
+    [InlineData("protein")]
+    public void EditDeleteSignAndVerifyWaitForASelection(string kind)
+    {
+        Start(kind, "security-server");
+        Add("A");
+        var commands = new DelegateCommand[] { _viewModel.EditCommand, _viewModel.DeleteCommand, _viewModel.SignCommand, _viewModel.VerifyMethodCommand };
+        var raised = 0;
+        Array.ForEach(commands, command => command.CanExecuteChanged += (sender, e) => raised++);
+        Assert.All(commands, command => Assert.False(command.CanExecute(null)));
+
+        Select("A");
+        Assert.Equal(commands.Length, raised);
+        Assert.All(commands, command => Assert.True(command.CanExecute(null)));
+    }
+
+    [Theory]
+    [InlineData("dye", AuditEventId.DyeTypeSignFail)]
+    [InlineData("protein", AuditEventId.SignatureFailed)]
+    public void ASignatureTheEngineRefusesIsShownAndAudited(string kind, AuditEventId failed)
+    {
+        Start(kind, "security-server");
+        Add("A");
+        Select("A");
+        Run(_viewModel.DeleteCommand);
+        _dialogs.Next(SignAs("anna", "secret"));
+        Run(_viewModel.SignCommand);
+
+        var notification = Assert.IsType<NotificationDialogViewModel>(_dialogs.Shown.Last());
+        Assert.Equal(Strings.SignatureFailed + "A", notification.Message);
+        Assert.Contains(_security.AuditEvents, entry => entry.EventId == failed && entry.Messages[0].Contains("A"));
     }
 
     private static Action<dynamic> SignAs(string userName, string password)
