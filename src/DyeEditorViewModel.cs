@@ -123,9 +123,8 @@ namespace Pegasus.Client.Modules.Settings
             // Default dyes come first, ordered by Sequence; non-default dyes follow in the order
             // the response gave them. For example, defaults with sequences 2 and 1 plus one custom
             // dye are shown as default 1, default 2, custom.
-            var dyeDataList = response.Dyes.Where(x => x.IsDefault).ToList().OrderBy(x => x.Sequence).ToList();
-            var tempDyeDataList = response.Dyes.Where(x => !x.IsDefault).ToList();
-            dyeDataList.AddRange(tempDyeDataList);
+            var dyeDataList = response.Dyes.Where(x => x.IsDefault).OrderBy(x => x.Sequence).ToList();
+            dyeDataList.AddRange(response.Dyes.Where(x => !x.IsDefault));
             Dyes.AddRange(dyeDataList
                 .Select(dyeData => new Dye
                 {
@@ -209,18 +208,17 @@ namespace Pegasus.Client.Modules.Settings
                 {
                     this.RunOnUI(() =>
                     {
-                        string message1 = "Save dye type \"" + curMethodName + "\".";
+                        string saveMessage = "Save dye type \"" + curMethodName + "\".";
                         var auditTrailMessage = new List<string>
                         {
-                            message1,string.Empty,"Dye type"
+                            saveMessage,string.Empty,"Dye type"
                         };
                         // The id returned by the save is stored so that a signature forced right
                         // afterwards applies to the dye just saved.
                         methodId = message.Id;
-                        var message2 = "Save dye type \"" + curMethodName + "\".";
                         GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.DyeTypeSave,
                             AuditEventCategory.Dataset, AuditEventSeverity.Warning,
-                            auditTrailMessage, message2, Guid.NewGuid(), "Dye type");
+                            auditTrailMessage, saveMessage, Guid.NewGuid(), "Dye type");
                         bool forceSignDyeMethod =
                             GlobalSettings.SecurityService.GetBooleanPolicyValue("options ForceSignDyeMethod");
                         // A signature is requested only when security is enabled and the
@@ -232,7 +230,7 @@ namespace Pegasus.Client.Modules.Settings
                     });
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // ignored
             }
@@ -254,7 +252,7 @@ namespace Pegasus.Client.Modules.Settings
         {
             // A signature is sent only when the dialog reports a positive VerifyResult; a cancel
             // is audited and any other outcome does nothing.
-            if (result.Parameters.TryGetValue("VerifyResult", out bool signCheckChangedEvent) && signCheckChangedEvent)
+            if (result.Parameters.TryGetValue("VerifyResult", out bool verifyResult) && verifyResult)
             {
                 string reasonString = string.Empty, userId = string.Empty;
                 result.Parameters.TryGetValue("ReasonString", out reasonString);
@@ -390,7 +388,7 @@ namespace Pegasus.Client.Modules.Settings
                         AuditEventSeverity.Warning, auditTrailMessage, "", Guid.NewGuid(), "Signature");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // An exception while handling a sign result is also audited as DyeTypeSignFail.
                 var auditTrailMessage = new List<string>
