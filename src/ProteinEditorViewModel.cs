@@ -143,7 +143,7 @@ namespace Pegasus.Client.Modules.Settings
 
         private void SaveProtein(ProteinType protein)
         {
-            var pt = new ProteinMethodData
+            var proteinMethod = new ProteinMethodData
             {
                 MethodId = protein.Id,
                 Name = protein.Name,
@@ -155,9 +155,9 @@ namespace Pegasus.Client.Modules.Settings
             };
 
             // Captured before the call so that Handle can name the protein in the audit entry.
-            curMethodName = pt.Name;
+            curMethodName = proteinMethod.Name;
 
-            DataEngineClient.AddOrUpdateProteinMethod(pt);
+            DataEngineClient.AddOrUpdateProteinMethod(proteinMethod);
             // Subscribed after the request is sent, so this assumes the response is published
             // later and is not raised synchronously inside the call. The query subscription picks
             // up the list reload that follows the save.
@@ -176,16 +176,15 @@ namespace Pegasus.Client.Modules.Settings
                     new Action(() =>
                     {
                         var info = "Save protein type \"" + curMethodName + "\".";
-                        var ls = new List<string>() { info, string.Empty, "Protein type" };
+                        var auditTrailMessage = new List<string>() { info, string.Empty, "Protein type" };
                         // add audit trail
                         methodId = message.MethodId;
-                        var description = "Save protein type \"" + curMethodName + "\".";
-                        GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.AddProteinType, AuditEventCategory.DataChanges, AuditEventSeverity.ActionableByUser, ls, description, Guid.NewGuid(), "Protein type");
-                        bool policyvalue = GlobalSettings.SecurityService.GetBooleanPolicyValue("options ForceSignProteinMethod");
+                        GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.AddProteinType, AuditEventCategory.DataChanges, AuditEventSeverity.ActionableByUser, auditTrailMessage, info, Guid.NewGuid(), "Protein type");
+                        bool forceSignProteinMethod = GlobalSettings.SecurityService.GetBooleanPolicyValue("options ForceSignProteinMethod");
                         // Non-short-circuit & is used, but both operands are plain bools, so the
                         // result equals &&. A signature is forced only when security is on and the
                         // policy is set.
-                        if (!GlobalSettings.HasNoSecurity & policyvalue)
+                        if (!GlobalSettings.HasNoSecurity & forceSignProteinMethod)
                         {
                             ShowSignDialogAndReturn();
                         }
@@ -225,9 +224,9 @@ namespace Pegasus.Client.Modules.Settings
             else if (result.Result == ButtonResult.Cancel)
             {
                 var info = $"The signature for protein type \"{curMethodName }\" is cancelled.";
-                var ls = new List<string> { info, "", "" };
+                var auditTrailMessage = new List<string> { info, "", "" };
                 GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.AddUserCanceledSignature,
-                    AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, ls, "", Guid.NewGuid(), "Signature");
+                    AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, auditTrailMessage, "", Guid.NewGuid(), "Signature");
             }
 
         }
@@ -322,9 +321,9 @@ namespace Pegasus.Client.Modules.Settings
                     }).RunOnUI();
                     // audit trail the successful signature
                     var info = $"Protein type \"{curMethodName}\" was signed.";
-                    var ls = new List<string> { info, message.Reason, "" };
+                    var auditTrailMessage = new List<string> { info, message.Reason, "" };
                     GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.AddUserSigned,
-                        AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, ls, "", Guid.NewGuid(), "Signature");
+                        AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, auditTrailMessage, "", Guid.NewGuid(), "Signature");
 
                 }
                 else
@@ -334,9 +333,9 @@ namespace Pegasus.Client.Modules.Settings
                     {
                         DialogService.ShowNotification(Strings.Sign, Strings.SignatureFailed + curMethodName);
                     }).RunOnUI();
-                    var ls = new List<string> { $"Protein type {curMethodName}.", message.Reason, "" };
+                    var auditTrailMessage = new List<string> { $"Protein type {curMethodName}.", message.Reason, "" };
                     GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.SignatureFailed,
-                        AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, ls, "", Guid.NewGuid(), "Signature");
+                        AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, auditTrailMessage, "", Guid.NewGuid(), "Signature");
                 }
             }
             catch (Exception )
@@ -344,9 +343,9 @@ namespace Pegasus.Client.Modules.Settings
                 // Any exception while showing or auditing a success is recorded as a failed
                 // signature.
                 var info = $"Protein type {curMethodName}.";
-                var ls = new List<string> { info, message.Reason, "" };
+                var auditTrailMessage = new List<string> { info, message.Reason, "" };
                 GlobalSettings.SecurityService.AddAuditEvent(AuditEventId.SignatureFailed,
-                    AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, ls, "", Guid.NewGuid(), "Signature");
+                    AuditEventCategory.Authentication, AuditEventSeverity.ActionableByUser, auditTrailMessage, "", Guid.NewGuid(), "Signature");
             }
             finally
             {
@@ -384,10 +383,10 @@ namespace Pegasus.Client.Modules.Settings
             if (proteinMethodQueryResponse.IsReloadAfterDeleting)
             {
                 var action = $"The protein type \"{curMethodName}\" ";
-                var ls = new List<string> { action, "" , curMethodName};
+                var auditTrailMessage = new List<string> { action, "" , curMethodName};
 
                 GlobalSettings.SecurityService
-                    .AddAuditEvent(AuditEventId.RemoveProteinType, AuditEventCategory.DataChanges, AuditEventSeverity.ActionableByUser, ls,
+                    .AddAuditEvent(AuditEventId.RemoveProteinType, AuditEventCategory.DataChanges, AuditEventSeverity.ActionableByUser, auditTrailMessage,
                         "", Guid.NewGuid(), "ProteinType");
             }
         }
@@ -408,7 +407,6 @@ namespace Pegasus.Client.Modules.Settings
                         IsMolar = m.ProteinSubType == "Molar"
                     })
                 .ToList());
-            return;
         }
     }
 }
