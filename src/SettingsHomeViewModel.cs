@@ -82,11 +82,10 @@ namespace Pegasus.Client.Modules.Settings
             {
                 if (MessageBoxWPF.Show(string.Format(Strings.ChangeLanguageConfirmation, language.Value), "", MessageBoxButton.OKCancel, false) == MessageBoxWPF.MessageBoxResultWPF.Yes)
                 {
-                    var changeLanguageMessage = string.Format("Language was changed from " + GlobalSettings.Language + " to " + language.Key + ".");
+                    var changeLanguageMessage = "Language was changed from " + GlobalSettings.Language + " to " + language.Key + ".";
                     var auditLogMessage = new List<string>() { changeLanguageMessage, string.Empty, language.Value };
 
-                    var auditLogString = string.Format("Language was changed from " + GlobalSettings.Language + " to " + language.Key + ".");
-                    GlobalSettings.SecurityService.AddAuditEvent(SecurityInterface.AuditEventId.SessionEnded, SecurityInterface.AuditEventCategory.ServiceAccess, SecurityInterface.AuditEventSeverity.Info, auditLogMessage, auditLogString, Guid.NewGuid(), "Settings");
+                    GlobalSettings.SecurityService.AddAuditEvent(SecurityInterface.AuditEventId.SessionEnded, SecurityInterface.AuditEventCategory.ServiceAccess, SecurityInterface.AuditEventSeverity.Info, auditLogMessage, changeLanguageMessage, Guid.NewGuid(), "Settings");
 
                     GlobalSettings.Language = language.Key;
                     GlobalSettings.Save();
@@ -176,14 +175,14 @@ namespace Pegasus.Client.Modules.Settings
             this._selectedLanguage = GlobalSettings.Language == null ? LanguageCulturePair.Pairs.SingleOrDefault(r => r.Key == currentCulture.Name) : LanguageCulturePair.Pairs.SingleOrDefault(r => r.Key == GlobalSettings.Language);
         }
 
-        private void SaveLanguageSetting(string curLanuage)
+        private void SaveLanguageSetting(string language)
         {
             try
             {
                 SystemSettingData data = new SystemSettingData()
                 {
                     Key = this.CultureTag,
-                    Value = curLanuage
+                    Value = language
                 };
 
                 this._dataEngineClient.SaveSystemSetting(data);
@@ -228,16 +227,16 @@ namespace Pegasus.Client.Modules.Settings
 
         private bool CanSaveSecuritySettings()
         {
-            bool IsAccessAllowed = false;
+            bool isAccessAllowed = false;
             try
             {
-                IsAccessAllowed = GlobalSettings.SecurityService.IsAccessAllowed("ConfigureSecurityServer");
+                isAccessAllowed = GlobalSettings.SecurityService.IsAccessAllowed("ConfigureSecurityServer");
             }
             catch
             {
             }
 
-            return this.HaveSecuritySettingsChanged & IsAccessAllowed;
+            return this.HaveSecuritySettingsChanged & isAccessAllowed;
         }
 
         public bool IsSecurityPathEnabled
