@@ -19,7 +19,7 @@ namespace Pegasus.Client.Modules.Settings
         private IEventAggregator _eventAggregator;
         private IFolderBrowserDialogService _folderBrowserDialogService;
         private DelegateCommand _browserCommand;
-        private string _ResultMessage = string.Empty;
+        private string _resultMessage = string.Empty;
         private string _autoExportFolder;
         private bool _hasNoSecurity;
         private bool _isFailed;
@@ -77,12 +77,12 @@ namespace Pegasus.Client.Modules.Settings
         {
             get
             {
-                return _ResultMessage;
+                return _resultMessage;
             }
 
             set
             {
-                SetProperty(ref _ResultMessage, value);
+                SetProperty(ref _resultMessage, value);
                 RaisePropertyChanged("_ResultMessage");
             }
         }
