@@ -49,7 +49,7 @@ public class DatabaseConfigurationViewModel : BindableBase, IDisposable
 
     public DatabaseConfigurationViewModel()
     {
-        var databaseConfigurationViewModel = new NHibernateDatabaseConfiguration()
+        var defaultConfiguration = new NHibernateDatabaseConfiguration()
         {
             Address = "Address",
             DatabaseEngine = Pegasus.Backend.Core.Repositories.SupportedDatabaseEngines.BrimerelDatabase,
@@ -61,7 +61,7 @@ public class DatabaseConfigurationViewModel : BindableBase, IDisposable
         };
         // The defaults are wrapped in a new configuration backed by the real file system. This
         // copy is what the first read adopts.
-        _initialValues = new NHibernateDatabaseConfiguration(databaseConfigurationViewModel, new FileSystem());
+        _initialValues = new NHibernateDatabaseConfiguration(defaultConfiguration, new FileSystem());
 
         CancelConfigurationChangesCommand = new DelegateCommand<Window>(CancelConfigurationChanges);
         // Whether this command can run follows IsNotBrimerelDatabase, so an engine change
@@ -255,12 +255,6 @@ public class DatabaseConfigurationViewModel : BindableBase, IDisposable
     public bool IsNotBrimerelDatabase => false;
 
     public IEnumerable<string> DatabaseEngineValues
-    {
-        get => databaseEngineValues;
-        set => databaseEngineValues = value;
-    }
-    
-    public IEnumerable<string> DatabaseEngineValues1
     {
         get => databaseEngineValues;
         set => databaseEngineValues = value;
